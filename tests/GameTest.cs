@@ -31,7 +31,7 @@ public abstract class GameTest : IDisposable
 	{
 		PlayerLoop.Reset();
 		UnityEngine.Debug.quiet = true;
-		Application.persistentDataPath = dataPath;
+		Application.persistentDataPath = Directory.CreateDirectory(dataPath).FullName;
 		Application.scenesPath = dataPath;
 		Application.loadedLevelName = "MainMenuScene";
 		Application.quitRequested = false;
