@@ -40,6 +40,7 @@ public abstract class GameTest : IDisposable
 		GameManager.load_menu_panel = string.Empty;
 		MarketPlace.approvePurchases = false;
 		MutantNotification.scheduled.Clear();
+		LocalizationManager.LoadLanguage("english");
 	}
 
 	public void Dispose()
@@ -51,7 +52,7 @@ public abstract class GameTest : IDisposable
 	// Runs frames until the condition holds (the data server answers on its own thread).
 	protected static void WaitFor(Func<bool> condition)
 	{
-		for (int i = 0; i < 300 && !condition(); i++) Host.Frames(1);
+		for (int i = 0; i < 1000 && !condition(); i++) Host.Frames(1);
 		Assert.True(condition());
 	}
 

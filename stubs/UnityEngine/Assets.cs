@@ -190,6 +190,7 @@ namespace UnityEngine
 
 		static object Empty(Type t, int depth)
 		{
+			if (t == typeof(string)) return string.Empty;
 			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
 			if (IsList(t)) return Activator.CreateInstance(t);
 			if (IsUserSerializable(t) && depth < 7)
