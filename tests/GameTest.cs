@@ -1,7 +1,9 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +43,10 @@ public abstract class GameTest : IDisposable
 		MarketPlace.approvePurchases = false;
 		MutantNotification.scheduled.Clear();
 		LocalizationManager.LoadLanguage("english");
+		// the sign-in services and boards are static: each test starts signed out (a new Facebook user)
+		((IDictionary)typeof(SocialManager).GetField("platforms", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		SocialManager.GetPlatform("facebook");
+		SocialManager.scoreBoards.Clear();
 	}
 
 	public void Dispose()
