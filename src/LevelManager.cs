@@ -37,6 +37,8 @@ public class LevelManager : MonoBehaviour {
 		level_loaded = true;
 		char_begin_level = GameManager.game_user.char_selected;
 
+		// the loading screen of GameManager.LoadLevel goes once the level begins
+		if (GameManager.current_loading_screen) GameManager.current_loading_screen.GetComponent<LoadingScreen>().Disappear();
 		game_player = GameObject.Find("Player");
 		// 0 = jesus, 1 = judas; both get the user's perks and the selected one is kept.
 		ModelInfo jesus = new ModelInfo();

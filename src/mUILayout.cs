@@ -9,7 +9,7 @@ public enum RefAnchorVertical { top, center, bottom }
 /// parent transform's mUILayout, else the camera view. Rule per axis: the chosen corner of the
 /// reference frame meets the same corner of its own frame (bInside_y false: the opposite edge, so
 /// it sits outside, e.g. below the bottom), then the offset moves it (global: world units; self:
-/// times its own frame's size; positive is right/up). Applied in Update while dirty.
+/// its own units, times its world scale; positive is right/up). Applied in Update while dirty.
 /// </summary>
 public class mUILayout : MonoBehaviour {
 
@@ -83,8 +83,9 @@ public class mUILayout : MonoBehaviour {
 		float kx = ref_corner_x == RefAnchorHorizontal.left ? 0f : ref_corner_x == RefAnchorHorizontal.center ? 0.5f : 1f;
 		float ky = ref_corner_y == RefAnchorVertical.bottom ? 0f : ref_corner_y == RefAnchorVertical.center ? 0.5f : 1f;
 		float own_ky = bInside_y ? ky : 1f - ky;
-		float x = rx.x + kx*rx.width - kx*own.width + offsetValue_x*(offsetType_x == RefType.self ? own.width : 1f);
-		float y = ry.y + ky*ry.height - own_ky*own.height + offsetValue_y*(offsetType_y == RefType.self ? own.height : 1f);
+		Vector3 scale = transform.lossyScale;
+		float x = rx.x + kx*rx.width - kx*own.width + offsetValue_x*(offsetType_x == RefType.self ? scale.x : 1f);
+		float y = ry.y + ky*ry.height - own_ky*own.height + offsetValue_y*(offsetType_y == RefType.self ? scale.y : 1f);
 		Vector3 p = transform.position;
 		transform.position = new Vector3(p.x + x - own.x, p.y + y - own.y, p.z);
 	}

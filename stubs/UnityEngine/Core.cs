@@ -218,7 +218,7 @@ namespace UnityEngine
 			set { local_position = parent_t == null ? value : Div(value - parent_t.position, parent_t.lossyScale); }
 		}
 
-		internal Vector3 lossyScale { get { return parent_t == null ? local_scale : Mul(parent_t.lossyScale, local_scale); } }
+		public Vector3 lossyScale { get { return parent_t == null ? local_scale : Mul(parent_t.lossyScale, local_scale); } }
 
 		// Setting the parent keeps the world position and scale.
 		public Transform parent
