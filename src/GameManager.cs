@@ -131,7 +131,6 @@ public class GameManager : MonoBehaviour {
     }
 	// master json -> int -> localizationmanager
 	
-    PlayerPerk.PerkGrade grade = GetPerkGrade(_perk_name, _grade);
     string perk_text = LocalizationManager.GetText("tooltip."+_perk_name+".lvl"+_grade);
     if (perk_text == ("tooltip."+_perk_name+".lvl"+_grade)) {
       perk_text = LocalizationManager.GetText("tooltip."+_perk_name);
@@ -139,6 +138,7 @@ public class GameManager : MonoBehaviour {
     
     float perk_accum = 0;
     for (int i=0; i<=_grade; i++) {
+      PlayerPerk.PerkGrade grade = GetPerkGrade(_perk_name, i);
       foreach(string key in grade.effects.Keys) {
         switch (grade.effectAccumType) {
           case PlayerPerk.PerkGrade.PerkEffectAccumType.Override:
