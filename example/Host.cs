@@ -83,7 +83,7 @@ public static class Host
 		Finger(at + new Vector3(dx, dy, 0f), TouchPhase.Moved);
 		Finger(at + new Vector3(dx, dy, 0f), TouchPhase.Ended);
 		Input.SetTouches();
-		Frames(1);
+		Frames(2); // the element reads the release on the next frame, the panel acts on the one after
 	}
 
 	static void Finger(Vector3 world, TouchPhase phase)

@@ -9,11 +9,8 @@ public class Box2D : MonoBehaviour {
 
 	// The box in world units: placed at the transform's position and scaled by its world scale.
 	internal Rect WorldRect(){
-		float sx = 1f, sy = 1f;
-		for (Transform t = transform; t; t = t.parent){
-			sx *= t.localScale.x;
-			sy *= t.localScale.y;
-		}
+		Vector3 s = transform.lossyScale;
+		float sx = s.x, sy = s.y;
 		Vector3 p = transform.position;
 		float x0 = p.x + box_rect.x*sx, x1 = x0 + box_rect.width*sx;
 		float y0 = p.y + box_rect.y*sy, y1 = y0 + box_rect.height*sy;
