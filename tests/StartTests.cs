@@ -11,12 +11,11 @@ public class StartTests : GameTest
 	public void StartReachesTheMenuSyncsAndSavesTheUser()
 	{
 		Host.Start(null, null);
-		Assert.True(MainMenu.IsMenuOpen("Menu.SplashScreen"));
+		Host.Command("key space");
+		Assert.True(MainMenu.IsMenuOpen("Menu.SplashScreen")); // the splash animation is not over yet
 		WaitFor(() => GameManager.game_user._id != "0");
 		string id = GameManager.game_user._id;
 		Assert.Matches("^[0-9]+$", GameManager.game_user.promo_code);
-		Host.Command("key space");
-		Assert.True(MainMenu.IsMenuOpen("Menu.SplashScreen")); // the splash animation is not over yet
 		Host.Frames(50);
 		Host.Command("key space");
 		WaitFor(() => !MainMenu.IsLoadingOpen());
