@@ -11,7 +11,7 @@ using WeldaTor;
 /// (persistentDataPath/configs), and AES-encrypted files such as the user's.
 /// </summary>
 static public class ConfigManager {
-	static private byte[] aes_key = SHA256.HashData(Encoding.UTF8.GetBytes("Game.config.key.v1"));
+	static private byte[] aes_key = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("Game.config.key.v1"));
 
 	// answer of cmd=GetConfigs
 	private class ServerConfigs {
@@ -34,10 +34,11 @@ static public class ConfigManager {
 	static public void SaveEncryptedConfig(string path, string text) {
 		using (Aes aes = Aes.Create()) {
 			aes.Key = aes_key;
-			byte[] data = aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV);
+			byte[] plain = Encoding.UTF8.GetBytes(text);
+			byte[] data = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
 			using (FileStream file = File.Create(path)) {
-				file.Write(aes.IV);
-				file.Write(data);
+				file.Write(aes.IV, 0, aes.IV.Length);
+				file.Write(data, 0, data.Length);
 			}
 		}
 	}
@@ -47,8 +48,11 @@ static public class ConfigManager {
 		try {
 			byte[] bytes = File.ReadAllBytes(path);
 			using (Aes aes = Aes.Create()) {
+				byte[] iv = new byte[16];
+				System.Array.Copy(bytes, iv, 16);
 				aes.Key = aes_key;
-				return Encoding.UTF8.GetString(aes.DecryptCbc(bytes[16..], bytes[..16]));
+				aes.IV = iv;
+				return Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(bytes, 16, bytes.Length - 16));
 			}
 		}
 		catch (System.Exception) {

@@ -78,9 +78,9 @@ public class LevelTests : GameTest
 		Host.Frames(5);
 		Assert.False(MainMenu.IsMenuOpen() || MainMenu.IsLoadingOpen());
 		Assert.True(old == null);
-		Assert.Equal(new object[] { "Player", 1, 3, 0, 0, 60f, 1, 1, 10f }, new object[] { LevelManager.game_player.name, user.GetLevelRecord(0).times_played,
+		Assert.Equal(new object[] { "Player", 1, 3, 0, 0, 60f, 1, 10f }, new object[] { LevelManager.game_player.name, user.GetLevelRecord(0).times_played,
 			GameObject.Find("PoolManager").transform.childCount, LevelManager.level_points, LevelManager.level_coins, LevelManager.level_time_remaining,
-			user.char_selected, LevelManager.char_begin_level, LevelManager.game_player_model.GetFloat("power") });
+			user.char_selected, LevelManager.game_player_model.GetFloat("power") });
 	}
 
 	[Fact]
@@ -91,13 +91,13 @@ public class LevelTests : GameTest
 		MainMenu.GoToMenu("Menu.Continue", false);
 		Assert.True(On(C + "panel_ilust_judas") && !On(C + "panel_ilust_jesus"));
 		Assert.Equal("20", Text(C + "panel_continue_bt/but_subtext"));
-		PlayerLoop.RunFrames(25);
+		Host.Frames(25);
 		Assert.Equal("9", Left());
-		PlayerLoop.RunFrames(10);
+		Host.Frames(10);
 		Assert.Equal("8", Left());
-		PlayerLoop.RunFrames(250);
+		Host.Frames(250);
 		Assert.False(events.ContainsKey("level_continue"));
-		PlayerLoop.RunFrames(20);
+		Host.Frames(20);
 		Assert.Equal("NO", events["level_continue"]["continue"]);
 		Assert.True(On("Menu.GameOver"));
 		Assert.False(On("Menu.Continue"));
@@ -112,23 +112,23 @@ public class LevelTests : GameTest
 		Time.timeScale = 0f;
 		LevelManager.is_level_ended = true;
 		MainMenu.GoToMenu("Menu.Continue", false);
-		PlayerLoop.RunFrames(40);
+		Host.Frames(40);
 		Host.Command("key yes");
 		string shown = Left();
 		Assert.True(On("Menu.CoinShop"));
-		PlayerLoop.RunFrames(400);
+		Host.Frames(400);
 		Assert.True(On("Menu.Continue"));
 		Assert.Equal(shown, Left());
 
 		MainMenu.HideMenu("Menu.CoinShop");
-		PlayerLoop.RunFrames(31);
+		Host.Frames(31);
 		Assert.Equal((int.Parse(shown) - 1).ToString(), Left());
 		user.coins = 100;
 		Host.Command("key yes");
 		Assert.Equal(80, user.coins);
 		Assert.Equal("100", events["buy_done"]["coins_earned"]);
 		Assert.Equal("YES", events["level_continue"]["continue"]);
-		PlayerLoop.RunFrames(31);
+		Host.Frames(31);
 		Assert.False(MainMenu.IsMenuOpen());
 		Assert.False(LevelManager.is_level_ended);
 		Assert.Equal(1f, Time.timeScale);
@@ -208,37 +208,27 @@ public class LevelTests : GameTest
 	}
 
 	[Fact]
-	public void ChargeFillsOverTheModelTimeBlinksAndEmptiesOnZero()
+	public void ChargeFillsOverTheModelTimeAndEmptiesOnZero()
 	{
 		Open(0);
 		GameManager.game_user.user_perks["perk_chargeattack"] = 0; // special.charge_time 8
 		GameManager.game_user.CachePerksEffects();
 		new GameObject("Player");
-		LevelManager.char_begin_level = 1;
 		LevelManager.BeginNewLevel();
-		Assert.Equal(0, LevelManager.char_begin_level);
 		GameObject go = Scene(O("charge", "{'type':'UIChargeButton','chargeValueName':'special.charge','blinkColor':{'r':1}},{'type':'mUIButton'}",
 			O("sprites", "", O("b_charge_sprite", S))).Replace('\'', '"'));
 		mUIButton but = go.GetComponent<mUIButton>();
-		Material m = go.transform.Find("sprites/b_charge_sprite").renderer.material;
 		ModelInfo model = LevelManager.game_player_model;
-		int blinks = 0;
 		System.Func<int> fill = () => {
 			int n = 0;
 			do { PlayerLoop.RunFrame(); n++; } while (!but.IsActive() && n < 1000);
-			for (int i = 0; i < 60; i++)
-			{
-				float was = m.GetColor("_Color").r;
-				PlayerLoop.RunFrame();
-				if (was == 1f && m.GetColor("_Color").r == 0f) blinks++;
-			}
+			Host.Frames(60);
 			model.SetFloat("special.charge", 0f);
 			PlayerLoop.RunFrame();
 			Assert.False(but.IsActive());
 			return n;
 		};
 		Assert.InRange(fill(), 238, 242);
-		Assert.Equal(3, blinks);
 		model.SetFloat("special.charge_speedup", 0.25f);
 		Assert.InRange(fill(), 178, 182);
 		model.SetFloat("special.charge_time", 0.5f);

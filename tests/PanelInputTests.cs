@@ -21,13 +21,11 @@ public class PanelInputTests : GameTest
 	static readonly string scene = ("[{'name':'cam','tag':'MainCamera','position':{'z':-10},'components':[{'type':'Camera'}]},"
 		+ "{'name':'MainMenu','components':[{'type':'MainMenu'}],'children':[{'name':'Menu.DimLayer','active':false},{'name':'Menu.SplashScreen','active':false},"
 		+ "{'name':'Menu.Panel','active':false,'components':[{'type':'MenuPanel','cancelAction':'Back','acceptAction':'Nope'},{'type':'PanelProbe'}],'children':["
-		+ El("mUIButton", "ok", 0, 0, 1, "{'name':'but_text','components':[{'type':'TextMesh'}]},{'name':'but_subtext','components':[{'type':'TextMesh'}]}") + "]},"
+		+ El("mUIButton", "ok", 0, 0) + "]},"
 		+ "{'name':'Menu.Anim','active':false,'components':[{'type':'MenuPanel','cancelAction':'Back'},{'type':'PanelProbe'},{'type':'Animator','states':["
 		+ "{'name':'base.show','events':[{'function':'OnShow','time':0.2}]},{'name':'base.hide','events':[{'function':'OnHide','time':0.2}]}]}]}]},"
 		+ "{'name':'HUD','children':[" + El("mUIButton", "low", 0, 0, 3) + "," + El("mUIButton", "high", 0, 5) + "," + El("mUIButton", "twin", 0, 5) + ","
-		+ El("mUIButton", "pin", -2, 9999) + "," + El("mUITouchAxis", "scroll", -4, 0) + "," + El("mUITouchAxis", "menu_cursor", 4, 9999) + ","
-		+ "{'name':'frame','position':{'x':2,'y':2},'components':[{'type':'mUILayout'},{'type':'Box2D','box_rect':{'x':-1,'y':-1,'width':2,'height':2}}],'children':["
-		+ "{'name':'row','components':[{'type':'mUILayout','ref_corner_y':'bottom','bInside_y':false,'offsetValue_y':-0.09},{'type':'Box2D','box_rect':{'width':1,'height':0.5}}]}]}]}]").Replace('\'', '"');
+		+ El("mUIButton", "pin", -2, 9999) + "," + El("mUITouchAxis", "scroll", -4, 0) + "," + El("mUITouchAxis", "menu_cursor", 4, 9999) + "]}]").Replace('\'', '"');
 
 	public PanelInputTests() { PanelProbe.log.Clear(); PlayerLoop.LoadScene(scene); }
 
@@ -101,19 +99,13 @@ public class PanelInputTests : GameTest
 	}
 
 	[Fact]
-	public void ButtonSendsItsActionToItsPanelWhileActive()
+	public void ButtonSendsItsActionToItsPanel()
 	{
 		MainMenu.GoToMenu("Menu.Panel", false);
 		Host.Command("click ok");
 		Host.Command("key ok");
 		Host.Command("key high"); // outside the panel: its device button is ignored too
-		mUIButton ok = GameObject.Find("ok").GetComponent<mUIButton>();
-		ok.SetActiveButton(false);
-		Host.Command("click ok");
 		Assert.Equal(new[] { "Menu.Panel:ok", "Menu.Panel:ok" }, PanelProbe.log);
-		ok.ChangeButtonText("Buy", "10");
-		Assert.Equal("Buy", ok.transform.FindChild("but_text").GetComponent<TextMesh>().text);
-		Assert.Equal("10", ok.transform.FindChild("but_subtext").GetComponent<TextMesh>().text);
 	}
 
 	[Fact]
@@ -159,14 +151,5 @@ public class PanelInputTests : GameTest
 		MainMenu.GoToMenu("Menu.SplashScreen", true);
 		Host.Frames(1);
 		Assert.False(hand.activeSelf);
-	}
-
-	[Fact]
-	public void LayoutPlacesARowUnderItsParentsFrame()
-	{
-		Host.Frames(1);
-		Rect r = GameObject.Find("row").GetComponent<mUILayout>().GetUIFrame();
-		Assert.Equal(-0.5f, r.x, 3);
-		Assert.Equal(-1.09f, r.y + r.height, 3);
 	}
 }

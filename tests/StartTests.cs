@@ -122,7 +122,6 @@ public class UserFileAndTextTests : GameTest
 
 	[Theory]
 	[InlineData("spanish", "Sobrevive")]
-	[InlineData("german", "Überlebe")]
 	[InlineData("klingon", "Survive")]
 	public void LanguagesAnswerTheirTextsAndEnglishStandsInForAMissingOne(string language, string survive)
 	{

@@ -30,10 +30,6 @@ public class DataServer {
 		new Thread(Serve) { IsBackground = true }.Start();
 	}
 
-	public void Stop() {
-		listener.Close();
-	}
-
 	void Serve() {
 		while (true) {
 			HttpListenerContext ctx;

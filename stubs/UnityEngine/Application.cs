@@ -25,7 +25,6 @@ namespace UnityEngine
 		public static string dataPath
 		{
 			get { return data_path ?? (data_path = FindAssets(Directory.GetCurrentDirectory()) ?? FindAssets(AppContext.BaseDirectory)); }
-			set { data_path = value; }
 		}
 
 		public static string streamingAssetsPath { get { return dataPath + "/StreamingAssets"; } }

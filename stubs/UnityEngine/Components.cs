@@ -13,7 +13,7 @@ namespace UnityEngine
 		[NonSerialized] Material own_material;
 
 		// A renderer's material is its own instance.
-		public Material material { get { return own_material ?? (own_material = new Material()); } set { own_material = value; } }
+		public Material material { get { return own_material ?? (own_material = new Material()); } }
 	}
 
 	public class SpriteRenderer : Renderer
@@ -29,7 +29,6 @@ namespace UnityEngine
 
 		public float GetFloat(string property) { float v; return floats.TryGetValue(property, out v) ? v : 0f; }
 		public void SetFloat(string property, float value) { floats[property] = value; }
-		public Color GetColor(string property) { Color c; return colors.TryGetValue(property, out c) ? c : Color.white; }
 		public void SetColor(string property, Color value) { colors[property] = value; }
 	}
 
@@ -68,10 +67,8 @@ namespace UnityEngine
 		public AudioClip clip;
 		public float volume = 1f;
 		public bool loop;
-		[NonSerialized] public bool isPlaying;
 
-		public void Play() { isPlaying = clip != null; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { }
 	}
 
 	// Orthographic only.

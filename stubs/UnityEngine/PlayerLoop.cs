@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's player loop. The host (example, tests) calls RunFrame to run one frame:
 // Start and Update of live behaviours, then coroutines, then deferred Destroy. Messages are found by name
-// on the most derived class, any visibility. Stand-in-only API: RunFrame(s), SendToAll, LoadScene, Reset.
+// on the most derived class, any visibility. Stand-in-only API: RunFrame, SendToAll, LoadScene, Reset.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -49,11 +49,6 @@ namespace UnityEngine
 			foreach (Object o in to_destroy.ToArray()) DestroyNow(o);
 			to_destroy.Clear();
 			Input.EndFrame();
-		}
-
-		public static void RunFrames(int count)
-		{
-			for (int i = 0; i < count; i++) RunFrame();
 		}
 
 		// OnApplicationPause, OnApplicationQuit: the host sends them.

@@ -18,8 +18,8 @@ namespace UnityEngine
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8 }
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
+	public enum HideFlags { None = 0, HideInHierarchy = 1 }
+	public enum RuntimePlatform { IPhonePlayer, Android, LinuxPlayer }
 	public enum SystemLanguage { English, French, German, Italian, Portuguese, Spanish, Unknown }
 
 	// Fields rather than read-only properties, so that the host can make touches.
