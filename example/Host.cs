@@ -77,7 +77,7 @@ public static class Host
 		if (!go) { Console.WriteLine("no active object " + name); return; }
 		Vector3 at = go.transform.position;
 		Box2D box = go.GetComponent<Box2D>();
-		if (box) at = at + new Vector3((box.box_rect.x + box.box_rect.width * 0.5f) * go.transform.localScale.x, (box.box_rect.y + box.box_rect.height * 0.5f) * go.transform.localScale.y, 0f);
+		if (box) at = at + new Vector3((box.box_rect.x + box.box_rect.width * 0.5f) * go.transform.lossyScale.x, (box.box_rect.y + box.box_rect.height * 0.5f) * go.transform.lossyScale.y, 0f);
 		Finger(at, TouchPhase.Began);
 		Finger(at + new Vector3(dx * 0.5f, dy * 0.5f, 0f), TouchPhase.Moved);
 		Finger(at + new Vector3(dx, dy, 0f), TouchPhase.Moved);

@@ -35,6 +35,7 @@ public class LevelManager : MonoBehaviour {
 		duel_score_zombie = 0;
 		is_level_ended = false;
 		level_loaded = true;
+		Time.timeScale = 1f;
 		char_begin_level = GameManager.game_user.char_selected;
 
 		// the loading screen of GameManager.LoadLevel goes once the level begins

@@ -55,7 +55,7 @@ public class LevelTests : GameTest
 	string Left() { return Text(C + "panel_time_lbl"); }
 
 	[Fact]
-	public void RetryLoadsTheLevelWithTheStartCharacterIfItsSceneExists()
+	public void RetryLoadsAndRunsTheLevelWithTheStartCharacterIfItsSceneExists()
 	{
 		Open(0);
 		GameManager.UserData user = GameManager.game_user;
@@ -64,9 +64,10 @@ public class LevelTests : GameTest
 		user.CachePerksEffects();
 		LevelManager.char_begin_level = 1;
 		LevelManager.level_points = LevelManager.level_coins = 50;
-		MainMenu.GoToMenu("Menu.GameOver", false);
+		Time.timeScale = 0f; // retried from the pause panel
+		MainMenu.GoToMenu("Menu.GamePause", false);
 		Host.Command("key retry");
-		Assert.True(On("Menu.GameOver"));
+		Assert.True(On("Menu.GamePause"));
 		Assert.False(MainMenu.IsLoadingOpen());
 
 		File.WriteAllText(Path.Combine(dataPath, "level_01.json"), "{\"name\":\"Player\"}");
@@ -74,11 +75,11 @@ public class LevelTests : GameTest
 		user.char_selected = 0;
 		Host.Command("key retry");
 		Assert.True(MainMenu.IsLoadingOpen());
-		Assert.True(On("Menu.GameOver")); // left once loading shows
+		Assert.True(On("Menu.GamePause")); // left once loading shows
 		Host.Frames(5);
 		Assert.False(MainMenu.IsMenuOpen() || MainMenu.IsLoadingOpen());
 		Assert.True(old == null);
-		Assert.Equal(new object[] { "Player", 1, 3, 0, 0, 60f, 1, 10f }, new object[] { LevelManager.game_player.name, user.GetLevelRecord(0).times_played,
+		Assert.Equal(new object[] { "Player", 1f, 1, 3, 0, 0, 60f, 1, 10f }, new object[] { LevelManager.game_player.name, Time.timeScale, user.GetLevelRecord(0).times_played,
 			GameObject.Find("PoolManager").transform.childCount, LevelManager.level_points, LevelManager.level_coins, LevelManager.level_time_remaining,
 			user.char_selected, LevelManager.game_player_model.GetFloat("power") });
 	}

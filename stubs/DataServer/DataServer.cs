@@ -34,18 +34,19 @@ public class DataServer {
 		while (true) {
 			HttpListenerContext ctx;
 			try { ctx = listener.GetContext(); } catch (Exception) { return; }
-			string answer = null;
 			try {
 				string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
+				string answer;
 				lock (this) answer = Handle(HttpUtility.ParseQueryString(body));
+				if (answer == null) ctx.Response.StatusCode = 400;
+				byte[] bytes = Encoding.UTF8.GetBytes(answer ?? "");
+				ctx.Response.ContentType = "application/json";
+				ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				ctx.Response.Close();
 			} catch (Exception e) {
-				Console.WriteLine("bad request: " + e.Message);
+				// a client that left early: this answer is lost, the server goes on
+				Console.WriteLine("failed request: " + e.Message);
 			}
-			if (answer == null) ctx.Response.StatusCode = 400;
-			byte[] bytes = Encoding.UTF8.GetBytes(answer ?? "");
-			ctx.Response.ContentType = "application/json";
-			ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-			ctx.Response.Close();
 		}
 	}
 
@@ -92,11 +93,19 @@ public class DataServer {
 }
 
 static class Program {
-	// Port: first argument, else DATASERVER_PORT, else 8085. Runs until killed.
+	// Port: first argument, else DATASERVER_PORT, else 8085. A second argument is a folder of configs served
+	// by their path under it (e.g. perks/x.json) as the version given third, else "1". Runs until killed.
 	static void Main(string[] args) {
 		string port = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("DATASERVER_PORT");
 		int p = string.IsNullOrEmpty(port) ? 8085 : int.Parse(port);
-		new DataServer().Start(p);
+		DataServer server = new DataServer();
+		if (args.Length > 1) {
+			foreach (string file in Directory.GetFiles(args[1], "*.json", SearchOption.AllDirectories))
+				server.configs[Path.GetRelativePath(args[1], file)] = File.ReadAllText(file);
+			server.configVersion = args.Length > 2 ? args[2] : "1";
+			Console.WriteLine(server.configs.Count + " configs of version " + server.configVersion);
+		}
+		server.Start(p);
 		Console.WriteLine("data server on http://127.0.0.1:" + p + "/");
 		Thread.Sleep(Timeout.Infinite);
 	}

@@ -33,7 +33,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (persistent_path == null) persistent_path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Game");
+				if (persistent_path == null) persistent_path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Game");
 				Directory.CreateDirectory(persistent_path);
 				return persistent_path;
 			}
