@@ -19,7 +19,8 @@ public class SettingsTests : GameTest
 		+ Axis("settings_soundfx_scroll", 1) + Axis("settings_soundmusic_scroll", -1)
 		+ B("ok", "SettingsOk_click") + "}" + B("quit", "SettingsQuit_click") + "}" + B("credits", "SettingsCredits_click") + "}"
 		+ B("settings_lang_spanish_bt", "SettingsLenguage_click") + "}" + B("lang_x", "SettingsLenguage_click") + "}"
-		+ "]}]},{'name':'cam','tag':'MainCamera','position':{'z':-10},'components':[{'type':'Camera'}]}]").Replace('\'', '"');
+		+ "]}]},{'name':'cam','tag':'MainCamera','position':{'z':-10},'components':[{'type':'Camera'}]},"
+		+ "{'name':'title','components':[{'type':'TextMesh','text':'SURVIVE'},{'type':'LocalizeText'}]}]").Replace('\'', '"');
 
 	Transform p;
 	GameManager.UserData u { get { return GameManager.game_user; } }
@@ -86,15 +87,17 @@ public class SettingsTests : GameTest
 	}
 
 	[Fact]
-	public void LanguageButtonsSwitchAndOthersFallBackToEnglish()
+	public void LanguageButtonsTurnTheTextsOnScreenAndOthersFallBackToEnglish()
 	{
 		Open(s => { });
+		TextMesh title = GameObject.Find("title").GetComponent<TextMesh>();
+		Assert.Equal("Survive", title.text);
 		Host.Command("key settings_lang_spanish_bt");
 		Assert.Equal("spanish", u.user_language);
-		Assert.Equal("Jugar", LocalizationManager.GetText("push_not_first_alert"));
+		Assert.Equal("Sobrevive", title.text);
 		Host.Command("key lang_x");
 		Assert.Equal("english", u.user_language);
-		Assert.Equal("Play", LocalizationManager.GetText("push_not_first_alert"));
+		Assert.Equal("Survive", title.text);
 	}
 
 	[Fact]

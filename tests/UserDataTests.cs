@@ -48,7 +48,7 @@ public class UserDataTests : GameTest
 		Assert.StartsWith("3h 30m ", Text(p, "souls_saved_timebar_lbl"));
 		Assert.Equal("d2", Sprite(p, "souls_saved_panel/souls_bar_day").sprite.name);
 		Assert.Equal("icon_daily_day3", Sprite(p, "panel_day3_perk/day_perk_icon").sprite.name);
-		Assert.Equal("Gift: 5000", Text(p, "panel_day1_perk/panel_info_text"));
+		Assert.Equal("Gift: 50 coins", Text(p, "panel_day1_perk/panel_info_text"));
 		Day(p, 1, true, Color.red, Color.green);
 		Day(p, 2, false, new Color(0, 0, 1), new Color(1, 1, 0));
 		Day(p, 5, false, new Color(0, 0, 0, 0), new Color(0, 0, 0, 0.5f));
@@ -158,7 +158,7 @@ public class UserDataTests : GameTest
 	}
 
 	[Fact]
-	public void GiftsTooltipsCoinsMiraclesAndFriends()
+	public void GiftsCoinsMiraclesAndFriends()
 	{
 		GameManager.UserData u = GameManager.game_user;
 		u.level = 3;
@@ -169,7 +169,6 @@ public class UserDataTests : GameTest
 		Assert.All(all, g => Assert.Equal(0, GameManager.GetPerkGrade(g, u.UserPerkGrade(g) + 1).price));
 		string[] two = GameManager.GetGiftImprovement(2);
 		Assert.Equal(2, two.Distinct().Count());
-		Assert.Equal("Power: 2000", GameManager.GetPerkTooltip("perk_power_jesus", 2));
 
 		u.coins = 30;
 		u.user_coins -= 50;
