@@ -550,6 +550,8 @@ public class GameManager : MonoBehaviour {
     
 		// Start sync
 		StartCoroutine(SyncPlayer());
+		// the device's game service signs in at launch
+		SocialManager.AuthenticatedService("steam");
 
 		// Find out what language, change text later if needed
 		if (string.IsNullOrEmpty(_user.user_language)) _user.user_language = Application.systemLanguage.ToString().ToLower();

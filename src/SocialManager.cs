@@ -1,7 +1,9 @@
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
+using WeldaTor;
 using WeldaTor.Social;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
@@ -24,6 +26,11 @@ public static class SocialManager {
 	[Serializable]
 	public class MutantLeaderboard {
 		public List<MutantScore> scores = new List<MutantScore>();
+	}
+
+	// answer of cmd=GetBoards
+	private class ServerBoards {
+		public List<MutantLeaderboard> boards = new List<MutantLeaderboard>();
 	}
 
 	// The player's own profile, for the "local" login.
@@ -56,8 +63,8 @@ public static class SocialManager {
 	}
 
 	/// <summary>
-	/// Signs in; on success the login joins the user's logins once and the service's friends
-	/// replace the user's friends of that service.
+	/// Signs in; on success the login joins the user's logins once, the service's friends
+	/// replace the user's friends of that service and the boards are asked for again.
 	/// </summary>
 	static public void AuthenticatedService(string service){
 		ISocialPlatform platform = GetPlatform(service);
@@ -74,7 +81,28 @@ public static class SocialManager {
 			}
 			user.CleanSocialFriends(service);
 			foreach (IUserProfile friend in local_user.friends) user.AddSocialFriend(service, friend.id);
+			GameManager.GetManagerObject().GetComponent<GameManager>().StartCoroutine(RequestBoards());
 		});
+	}
+
+	// The boards are the data server's, made from the players' records; the player's saved records join them.
+	static private IEnumerator RequestBoards(){
+		WWWForm form = new WWWForm();
+		form.AddField("cmd", "GetBoards");
+		WWW request = new WWW("https://dataserver.example/", form);
+		yield return request;
+		if (!string.IsNullOrEmpty(request.error)){
+			DebugConsole.Log(":BOARDS: Error -> " + request.error);
+			yield break;
+		}
+		JSON answer_json = new JSON();
+		answer_json.serialized = request.text;
+		ServerBoards answer = new ServerBoards();
+		JSON.LoadFromJSON(answer, answer_json);
+		scoreBoards = answer.boards;
+		foreach (GameManager.UserData.LevelRecord record in GameManager.game_user.levelRecords){
+			if (record.points > 0) UpdateOwnScore(record.level_id, record.points);
+		}
 	}
 
 	/// <summary>
@@ -99,7 +127,8 @@ public static class SocialManager {
 	}
 
 	/// <summary>
-	/// Keeps the player's entry (the one with the login ("local", user id)) on the level's board.
+	/// Keeps the player's one entry (the one with the login ("local", user id), or ("local", "0") from
+	/// before the server gave the id) on the level's board, with the user's current logins.
 	/// </summary>
 	static public void UpdateOwnScore(int level, int points){
 		if (level < 0) return;
@@ -108,17 +137,18 @@ public static class SocialManager {
 		MutantLeaderboard board = scoreBoards[level];
 		MutantScore own = null;
 		foreach (MutantScore score in board.scores){
-			if (HasLogin(score.logins, "local", user._id)) own = score;
+			if (HasLogin(score.logins, "local", user._id) || HasLogin(score.logins, "local", "0")) own = score;
 		}
 		if (own == null){
 			own = new MutantScore();
-			GameManager.UserData.SocialUserInfo local = new GameManager.UserData.SocialUserInfo();
-			local.service = "local";
-			local.id = user._id;
-			own.logins.Add(local);
-			own.logins.AddRange(user.social_logins);
 			board.scores.Add(own);
 		}
+		GameManager.UserData.SocialUserInfo local = new GameManager.UserData.SocialUserInfo();
+		local.service = "local";
+		local.id = user._id;
+		own.logins = new List<GameManager.UserData.SocialUserInfo>();
+		own.logins.Add(local);
+		own.logins.AddRange(user.social_logins);
 		own.points = points;
 		board.scores.Sort(delegate(MutantScore a, MutantScore b){ return b.points.CompareTo(a.points); });
 	}

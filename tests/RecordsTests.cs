@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using WeldaTor.Social;
 using Xunit;
@@ -37,6 +38,13 @@ public class RecordsTests : GameTest
 		return s;
 	}
 
+	// a player that the data server knows, with a record on a level and a steam login
+	static void Player(string oid, string steam_id, int level, int points)
+	{
+		lock (server) server.profiles[oid] = JsonNode.Parse("{\"levelRecords\":[{\"level_id\":" + level + ",\"points\":" + points
+			+ "}],\"social_logins\":[{\"service\":\"steam\",\"id\":\"" + steam_id + "\"}]}").AsObject();
+	}
+
 	static SocialManager.MutantScore Score(int points, string id)
 	{
 		return new SocialManager.MutantScore { points = points, logins = { new GameManager.UserData.SocialUserInfo { service = "steam", id = id } } };
@@ -60,13 +68,13 @@ public class RecordsTests : GameTest
 	}
 
 	[Fact]
-	public void RecordStripShowsFriendsRankAndSignsIn()
+	public void RecordStripShowsTheServersBoardOfFriendsRankAndSignsIn()
 	{
 		GameManager.UserData u = User();
-		SignIn("f1:Ann Lee", "f2:Bob_Smith");
+		Player("p2", "f2", 2, 300); Player("p1", "f1", 2, 900); Player("px", "x", 2, 700);
 		u.SetLevelRecord(Rec(2, 500));
-		SocialManager.scoreBoards[2].scores.AddRange(new[] { Score(300, "f2"), Score(900, "f1"), Score(700, "x") });
-		SocialManager.UpdateOwnScore(2, 500);
+		SignIn("f1:Ann Lee", "f2:Bob_Smith");
+		WaitFor(() => SocialManager.scoreBoards.Count > 2 && SocialManager.scoreBoards[2].scores.Exists(s => s.points == 900));
 		MainMenu.last_selected_level = 2;
 		Transform p = Strip();
 		Host.Frames(2);
@@ -90,16 +98,16 @@ public class RecordsTests : GameTest
 	}
 
 	[Fact]
-	public void RecordStripWithoutLoginOneRowOrNoRank()
+	public void RecordStripSignedInAtLaunchOneRowOrNoRank()
 	{
 		GameManager.UserData u = User();
 		u.SetLevelRecord(Rec(1, 300));
 		MainMenu.last_selected_level = 1;
 		Transform p = Strip();
-		Assert.Equal("- 1", Own(p, "name pos"));
+		Assert.Equal("Steam 1", Own(p, "name pos"));
 		Assert.Equal("", Rows(p)); // the player's row alone is hidden
 		Assert.Equal((2f - 0.8111102f) * 36f, p.FindChild("menu_records_inside").localScale.y, 3);
-		Assert.False(Active(p, "panel_social_gc_bt") || Active(p, "own_record_panel/post_record_bt"));
+		Assert.True(Active(p, "panel_social_gc_bt") && Active(p, "own_record_panel/post_record_bt"));
 
 		// signing in twice keeps one login and the friends once
 		SignIn("f1:Ann");

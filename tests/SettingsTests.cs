@@ -44,7 +44,8 @@ public class SettingsTests : GameTest
 		Assert.Equal(0.66f, Knob("panel_soundmusic_bg"), 4);
 		Assert.Equal("deselected", Sprite("panel_pushnot_bg/panel_pushnot_bt"));
 		Assert.Equal("logout", Sprite("panel_social_fb_bt"));
-		Assert.False(Shown("panel_social_gc_bt"));
+		Assert.True(Shown("panel_social_gc_bt")); // signed in at launch
+		Assert.Equal("login", Sprite("panel_social_gc_bt"));
 		Host.Command("key panel_pushnot_bt");
 		Assert.True(u.push_notif_active);
 		Assert.Equal("selected", Sprite("panel_pushnot_bg/panel_pushnot_bt"));
@@ -128,9 +129,5 @@ public class SettingsTests : GameTest
 		Host.Frames(1);
 		Assert.False(FB.IsLoggedIn);
 		Assert.Equal("logout", Sprite("panel_social_fb_bt"));
-		SocialManager.AuthenticatedService("steam");
-		Host.Frames(1);
-		Assert.True(Shown("panel_social_gc_bt"));
-		Assert.Equal("login", Sprite("panel_social_gc_bt"));
 	}
 }

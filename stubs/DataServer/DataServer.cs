@@ -1,5 +1,5 @@
 // Stand-in for the game's data server: a small HTTP server on 127.0.0.1 that takes the game's form posts
-// (cmd = SyncProfile, LogEvent, GetConfigs) and keeps everything in memory.
+// (cmd = SyncProfile, LogEvent, GetConfigs, GetBoards) and keeps everything in memory.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -86,6 +86,27 @@ public class DataServer {
 				answer["configs"] = all;
 			}
 			return answer.ToJsonString();
+		}
+		if (cmd == "GetBoards") {
+			// by level id: each stored player's record with points, highest first, with its logins
+			List<List<JsonObject>> boards = new List<List<JsonObject>>();
+			foreach (KeyValuePair<string, JsonObject> profile in profiles) {
+				foreach (JsonNode record in (profile.Value["levelRecords"] as JsonArray) ?? new JsonArray()) {
+					int level = record["level_id"].GetValue<int>(), points = record["points"].GetValue<int>();
+					if (level < 0 || points <= 0) continue;
+					while (boards.Count <= level) boards.Add(new List<JsonObject>());
+					JsonArray logins = new JsonArray(new JsonObject { ["service"] = "local", ["id"] = profile.Key });
+					foreach (JsonNode login in (profile.Value["social_logins"] as JsonArray) ?? new JsonArray()) logins.Add(login.DeepClone());
+					boards[level].Add(new JsonObject { ["points"] = points, ["logins"] = logins });
+				}
+			}
+			JsonArray answer = new JsonArray();
+			foreach (List<JsonObject> board in boards) {
+				board.Sort((a, b) => b["points"].GetValue<int>().CompareTo(a["points"].GetValue<int>()));
+				answer.Add(new JsonObject { ["scores"] = new JsonArray(board.ToArray()) });
+			}
+			Console.WriteLine("GetBoards: " + boards.Count + " boards");
+			return new JsonObject { ["boards"] = answer }.ToJsonString();
 		}
 		Console.WriteLine("unknown cmd=" + cmd);
 		return null;

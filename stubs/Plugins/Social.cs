@@ -1,4 +1,5 @@
 // Stand-in for the sign-in SDKs (Facebook, Steam): signing in succeeds at once with a stand-in user.
+// SOCIAL_USER ("id:name") and SOCIAL_FRIENDS ("id:name,id:name") set that user and its friends.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -19,10 +20,20 @@ namespace WeldaTor.Social {
 		public Texture2D image { get { return null; } }
 	}
 
-	// A stand-in signed-in user; friendList stays empty unless a test fills it.
+	// A stand-in signed-in user: the settings' user, else the service's own; friends from the settings or a test.
 	public class SocialLocalUser : SocialProfile, ILocalUser {
 		public List<IUserProfile> friendList = new List<IUserProfile>();
 		public bool authenticated { get; protected set; }
+
+		protected SocialLocalUser(string service_user) {
+			string[] user = (Environment.GetEnvironmentVariable("SOCIAL_USER") ?? service_user).Split(':');
+			id = user[0];
+			userName = user[user.Length - 1];
+			foreach (string friend in (Environment.GetEnvironmentVariable("SOCIAL_FRIENDS") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries)) {
+				string[] f = friend.Split(':');
+				friendList.Add(new SocialProfile { id = f[0], userName = f[f.Length - 1] });
+			}
+		}
 		public IUserProfile[] friends { get { return friendList.ToArray(); } }
 
 		public void Authenticate(Action<bool> callback) {
@@ -34,8 +45,8 @@ namespace WeldaTor.Social {
 	public class FacebookSocialUser : SocialLocalUser {
 		static internal FacebookSocialUser last;
 
-		public FacebookSocialUser() {
-			id = "fb_user"; userName = "Facebook User"; last = this;
+		public FacebookSocialUser() : base("fb_user:Facebook User") {
+			last = this;
 		}
 
 		public void UnAuthenticate() {
@@ -44,25 +55,20 @@ namespace WeldaTor.Social {
 	}
 
 	public class SteamSocialUser : SocialLocalUser {
-		public SteamSocialUser() {
-			id = "steam_user"; userName = "Steam User";
-		}
+		public SteamSocialUser() : base("steam_user:Steam User") { }
 	}
 
-	// Shared by the stand-in platforms: reports succeed (the last value per board or achievement is kept), UIs only log.
+	// Shared by the stand-in platforms: reports succeed, UIs only log.
 	public class StandInSocialPlatform : ISocialPlatform {
 		protected SocialLocalUser user;
-		public Dictionary<string, double> reported = new Dictionary<string, double>();
 
 		public ILocalUser localUser { get { return user; } }
 
 		public void ReportScore(long score, string board, Action<bool> callback) {
-			reported[board] = score;
 			if (callback != null) callback(true);
 		}
 
 		public void ReportProgress(string achievementID, double progress, Action<bool> callback) {
-			reported[achievementID] = progress;
 			if (callback != null) callback(true);
 		}
 
