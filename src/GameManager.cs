@@ -139,6 +139,8 @@ public class GameManager : MonoBehaviour {
     float perk_accum = 0;
     for (int i=0; i<=_grade; i++) {
       PlayerPerk.PerkGrade grade = GetPerkGrade(_perk_name, i);
+      // no such perk, or past its last grade (which GetPerkGrade repeats)
+      if (grade == null || (i > 0 && grade == GetPerkGrade(_perk_name, i-1))) break;
       foreach(string key in grade.effects.Keys) {
         switch (grade.effectAccumType) {
           case PlayerPerk.PerkGrade.PerkEffectAccumType.Override:
@@ -188,6 +190,8 @@ public class GameManager : MonoBehaviour {
             GameManager.game_user.user_perks[perk.name] = grade;
             
             grade++;
+            // past the last grade GetPerkGrade repeats it
+            if (GetPerkGrade(perk.name, grade) == pgrade) break;
             pgrade = GetPerkGrade(perk.name, grade);
           }
           

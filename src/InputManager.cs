@@ -422,11 +422,11 @@ public class InputTouchManager : MonoBehaviour {
 		
         HandleVirtualCursor();
 
-		// Clicks that ended last frame are dropped only now, so readers see the Ended phase for
-		// exactly one frame.
+		// Clicks that ended or were canceled last frame are dropped only now, so readers see that
+		// phase for exactly one frame.
 		List<int> b_list = new List<int>();
 		foreach(ClickInfo c_i in current_clicks.Values){
-			if(c_i.state == TouchPhase.Ended)
+			if(c_i.state == TouchPhase.Ended || c_i.state == TouchPhase.Canceled)
 				b_list.Add(c_i.clickID);
 		}
 		for(int bc=0;bc<b_list.Count;bc++)current_clicks.Remove(b_list[bc]);
@@ -526,6 +526,12 @@ public class InputTouchManager : MonoBehaviour {
                 current_clicks[cid] = ci;
             }
         }
+        else
+        {
+            // With the hand hidden, its mouse and pad clicks end.
+            current_clicks.Remove(-1);
+            current_clicks.Remove(-2);
+        }
 		
 		if (current_clicks != null){
 			if(touchButtons != null){
@@ -543,10 +549,10 @@ public class InputTouchManager : MonoBehaviour {
 							else if(tb.button.GetDepth() > ci.depth){
 								foreach(object o in ci.list){
 									if(o is TouchButton){
-										(o as TouchButton).clicks.Clear();
+										(o as TouchButton).clicks.Remove(ci);
 									}
 									if(o is TouchAxis){
-										(o as TouchAxis).clicks.Clear();
+										(o as TouchAxis).clicks.Remove(ci);
 									}
 								}
 								ci.list.Clear();
@@ -574,10 +580,10 @@ public class InputTouchManager : MonoBehaviour {
 							else if(tb.axis.GetDepth() > ci.depth){
 								foreach(object o in ci.list){
 									if(o is TouchButton){
-										(o as TouchButton).clicks.Clear();
+										(o as TouchButton).clicks.Remove(ci);
 									}
 									if(o is TouchAxis){
-										(o as TouchAxis).clicks.Clear();
+										(o as TouchAxis).clicks.Remove(ci);
 									}
 								}
 								ci.list.Clear();

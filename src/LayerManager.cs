@@ -116,7 +116,8 @@ public class LayerManager : MonoBehaviour {
 					_instance.layer_state.Add(lsi);
 				}
 
-				lsi.list.Add(_go.transform);
+				if(!lsi.list.Contains(_go.transform))
+					lsi.list.Add(_go.transform);
 
 				Renderer[] ch_renderers = _go.transform.GetComponentsInChildren<Renderer>();
 				

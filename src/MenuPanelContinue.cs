@@ -66,6 +66,13 @@ public class MenuPanelContinue : MenuPanel {
 				return;
 			} 
 			
+		// The countdown (or its first delay) was paused when the shop opened and resumes once the
+		// shop is inactive.
+		if (menu_coinShop_t && !menu_coinShop_t.gameObject.activeInHierarchy && timerIsPaused){
+				timerIsPaused = false;
+				waitForSeconds.Resume();
+		}
+
 			if (initDelay){
 				if (waitForSeconds.HasElapsed()){
 					initDelay = false;
@@ -73,12 +80,6 @@ public class MenuPanelContinue : MenuPanel {
 				}
 				return;
 			}
-
-		// The countdown was paused when the shop opened and resumes once the shop is inactive.
-		if (menu_coinShop_t && !menu_coinShop_t.gameObject.activeInHierarchy && timerIsPaused){
-				timerIsPaused = false;
-				waitForSeconds.Resume();
-		}
 		
 			if (!waitForSeconds.HasElapsed()){
 		

@@ -58,7 +58,7 @@ public class MenuPanelEndGameScreen : MenuPanel {
 			
 			TextMesh tm =  transform.FindChild("own_record_panel/menu_records_own_name").GetComponent<TextMesh>();
 			// Shows only the first word of the name, with "JUDAS" used when the name is empty.
-			tm.text = string.IsNullOrEmpty(current_user.userName) ? "JUDAS" : current_user.userName.Split(new string[]{" "}, StringSplitOptions.RemoveEmptyEntries)[0];
+			tm.text = string.IsNullOrEmpty(current_user.userName) || current_user.userName.Trim(' ') == "" ? "JUDAS" : current_user.userName.Split(new string[]{" "}, StringSplitOptions.RemoveEmptyEntries)[0];
 		}	
 			
 		// calculo de la puntuacion total

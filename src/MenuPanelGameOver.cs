@@ -37,7 +37,7 @@ public class MenuPanelGameOver : MenuPanel
 
 		if (!isgamepause)
 		{
-			transform.FindChild("panel_score").gameObject.SetActive(false);
+			transform.FindChild("panel_score").gameObject.SetActive(true);
 			TextMesh score_num = transform.FindChild("panel_score/score_num").GetComponent<TextMesh>();		
 			score_num.text = LevelManager.level_points.ToString("N0");
 		}

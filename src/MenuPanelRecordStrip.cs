@@ -199,7 +199,7 @@ public class MenuPanelRecordStrip : MenuPanel
 			}
 			TextMesh tm = transform.FindChild("record_strip/own_record_panel/menu_records_own_name").GetComponent<TextMesh>();
 			// Only the first word of the name is shown, for example "Ann Lee" shows as "Ann".
-			tm.text = string.IsNullOrEmpty(localUser.userName) ? "JUDAS" : localUser.userName.Split(new string[]{" ",".","_"}, System.StringSplitOptions.RemoveEmptyEntries)[0];
+			tm.text = string.IsNullOrEmpty(localUser.userName) || localUser.userName.Trim(' ', '.', '_') == "" ? "JUDAS" : localUser.userName.Split(new string[]{" ",".","_"}, System.StringSplitOptions.RemoveEmptyEntries)[0];
 			
 		}
 		
@@ -293,7 +293,7 @@ public class MenuPanelRecordStrip : MenuPanel
 					p_point_text.text = f_points.ToString();
 					
 					TextMesh n_point_text = temp_obj.transform.FindChild("menu_records_name").GetComponent<TextMesh>();
-					n_point_text.text = login.userName.Split(new string[]{" ","_",".", "-"}, System.StringSplitOptions.RemoveEmptyEntries)[0];
+					n_point_text.text = login.userName.Trim(' ', '_', '.', '-') == "" ? login.userName : login.userName.Split(new string[]{" ","_",".", "-"}, System.StringSplitOptions.RemoveEmptyEntries)[0];
 					
 				
 					if (login.image)

@@ -59,13 +59,13 @@ public class UIChargeButton : MonoBehaviour
 		{
             ft *= 1f - speedup;
         }
+		// The fill time is at least one second of game time; a speedup of 0.25 turns 8 seconds
+		// into 6. A jump to full (boing) fills almost at once.
+		ft = Mathf.Max(1f, ft);
         if (boing)
         {
             ft *= 0.0001f;
         }
-		// The fill time is at least one second of game time; a speedup of 0.25 turns 8 seconds
-		// into 6.
-		ft = Mathf.Max(1f, ft);
 		if (current_charge < 1f)
 		{
 			current_charge = Mathf.MoveTowards(current_charge, 1f, TimeManager.game_dt/ft);

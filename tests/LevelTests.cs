@@ -136,6 +136,19 @@ public class LevelTests : GameTest
 	}
 
 	[Fact]
+	public void ContinueTappedInItsFirstSecondShortOfCoinsCountsDownOnceTheShopCloses()
+	{
+		Open(0);
+		GameManager.game_user.coins = 5;
+		MainMenu.GoToMenu("Menu.Continue", false);
+		Host.Frames(10);
+		Host.Command("key yes");
+		MainMenu.HideMenu("Menu.CoinShop");
+		Host.Frames(60);
+		Assert.Equal("7", Left());
+	}
+
+	[Fact]
 	public void GameOverStacksObjectiveRowsAndADuelShowsOneFailedRound()
 	{
 		Open(3);
@@ -154,6 +167,7 @@ public class LevelTests : GameTest
 		Assert.Equal(a.x, b.x, 4);
 		Assert.Equal(a.y - 1.09f, b.y, 4); // 0.09 under the row above (height 1)
 		Assert.Equal("KO", events["level_ended"]["completed"]);
+		Assert.True(On(G + "panel_score"));
 
 		MainMenu.LeaveMenus(false);
 		GameManager.current_level_data = GameManager.GetLevelData(9);

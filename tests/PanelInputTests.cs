@@ -81,6 +81,10 @@ public class PanelInputTests : GameTest
 		Assert.False(InputTouchManager.GetButton("low"));
 		Hold(2, 0, TouchPhase.Moved);
 		Assert.True(InputTouchManager.GetButton("low"));
+		Hold(2, 0, TouchPhase.Canceled);
+		Input.SetTouches();
+		Host.Frames(1);
+		Assert.False(InputTouchManager.GetButton("low"));
 		InputTouchManager.SetDepthBlock(1);
 		Hold(2, 0, TouchPhase.Moved);
 		Assert.False(InputTouchManager.GetButton("low"));
@@ -148,6 +152,11 @@ public class PanelInputTests : GameTest
 		Host.Command("key menu_cursor_click");
 		Host.Frames(1);
 		Assert.Equal(new[] { "Menu.Panel:ok", "Menu.Panel:ok" }, PanelProbe.log);
+		Input.SetMouseButton(0, true); // held as the menu closes: the hidden hand's click ends
+		Host.Frames(1);
+		MainMenu.HideMenu("Menu.Panel");
+		Host.Frames(2);
+		Assert.False(InputTouchManager.GetButton("high"));
 		MainMenu.GoToMenu("Menu.SplashScreen", true);
 		Host.Frames(1);
 		Assert.False(hand.activeSelf);

@@ -73,7 +73,7 @@ public class RecordsTests : GameTest
 		GameManager.UserData u = User();
 		Player("p2", "f2", 2, 300); Player("p1", "f1", 2, 900); Player("px", "x", 2, 700);
 		u.SetLevelRecord(Rec(2, 500));
-		SignIn("f1:Ann Lee", "f2:Bob_Smith");
+		SocialLocalUser s = SignIn("f1:Ann Lee", "f2:Bob_Smith");
 		WaitFor(() => SocialManager.scoreBoards.Count > 2 && SocialManager.scoreBoards[2].scores.Exists(s => s.points == 900));
 		MainMenu.last_selected_level = 2;
 		Transform p = Strip();
@@ -95,6 +95,11 @@ public class RecordsTests : GameTest
 		Assert.Contains("steam_user leaderboard UI", Log("key RecordsSocialGC"));
 		Assert.Contains("steam post window", Log("key PostOwnRecord"));
 		Assert.False(Active(p, "panel_social_fb_bt"));
+
+		((SocialProfile)s.friendList[1]).userName = "_"; // a name of separators only
+		p.parent.gameObject.SetActive(false); p.parent.gameObject.SetActive(true);
+		Host.Frames(1);
+		Assert.Equal("1 Ann 900;2 Judas 500;3 _ 300;", Rows(p));
 	}
 
 	[Fact]

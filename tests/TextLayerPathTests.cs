@@ -41,7 +41,7 @@ public class TextLayerPathTests : GameTest
 			+ "{'name':'e3','tag':'Enemy','components':[{'type':'SpriteRenderer'}]},"
 			+ "{'name':'p','tag':'Prop','components':[{'type':'SpriteRenderer'}]},{'name':'u'}]").Replace('\'', '"'));
 		GameObject e1 = GameObject.Find("e1"), e2 = GameObject.Find("e2"), e3 = GameObject.Find("e3"), p = GameObject.Find("p"), u = GameObject.Find("u");
-		foreach (GameObject go in new[] { e3, e1, e2, p, u }) LayerManager.IncludeGameElement(go);
+		foreach (GameObject go in new[] { e3, e1, e2, p, u, e1 }) LayerManager.IncludeGameElement(go);
 		Renderer r1 = e1.transform.renderer, r2 = e2.transform.FindChild("arm").renderer, r3 = e3.transform.renderer;
 		Assert.Equal("Enemies", e2.transform.parent.name);
 		Assert.Equal("LevelLayers", e2.transform.parent.parent.name);

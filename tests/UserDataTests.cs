@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 using LevelRecord = GameManager.UserData.LevelRecord;
@@ -49,6 +51,7 @@ public class UserDataTests : GameTest
 		Assert.Equal("d2", Sprite(p, "souls_saved_panel/souls_bar_day").sprite.name);
 		Assert.Equal("icon_daily_day3", Sprite(p, "panel_day3_perk/day_perk_icon").sprite.name);
 		Assert.Equal("Gift: 50 coins", Text(p, "panel_day1_perk/panel_info_text"));
+		Assert.Equal("tooltip.perk_none", GameManager.GetPerkTooltip("perk_none"));
 		Day(p, 1, true, Color.red, Color.green);
 		Day(p, 2, false, new Color(0, 0, 1), new Color(1, 1, 0));
 		Day(p, 5, false, new Color(0, 0, 0, 0), new Color(0, 0, 0, 0.5f));
@@ -160,9 +163,14 @@ public class UserDataTests : GameTest
 	[Fact]
 	public void GiftsCoinsMiraclesAndFriends()
 	{
+		// a free gift of level 1, below the user's level, on a perk of one grade
+		File.WriteAllText(Directory.CreateDirectory(Path.Combine(dataPath, "configs/perks")).FullName + "/perk_late.json",
+			"{\"name\":\"perk_late\",\"perk_grades\":[{\"level\":1,\"effectAccumType\":\"Gift\",\"effects\":{\"coins\":10}}]}");
 		GameManager.UserData u = GameManager.game_user;
 		u.level = 3;
-		string[] all = GameManager.GetGiftImprovement(100);
+		string[] all = null;
+		Assert.True(Task.Run(() => all = GameManager.GetGiftImprovement(100)).Wait(5000));
+		Assert.Equal(0, u.UserPerkGrade("perk_late"));
 		Assert.Contains("perk_gift_coins", all);
 		Assert.DoesNotContain("perk_throw_jesus", all);
 		Assert.DoesNotContain("perk_power_jesus", all);
