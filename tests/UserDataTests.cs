@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 using LevelRecord = GameManager.UserData.LevelRecord;
@@ -169,7 +169,9 @@ public class UserDataTests : GameTest
 		GameManager.UserData u = GameManager.game_user;
 		u.level = 3;
 		string[] all = null;
-		Assert.True(Task.Run(() => all = GameManager.GetGiftImprovement(100)).Wait(5000));
+		Thread run = new Thread(() => all = GameManager.GetGiftImprovement(100)) { IsBackground = true };
+		run.Start();
+		Assert.True(run.Join(5000));
 		Assert.Equal(0, u.UserPerkGrade("perk_late"));
 		Assert.Contains("perk_gift_coins", all);
 		Assert.DoesNotContain("perk_throw_jesus", all);
