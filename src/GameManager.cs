@@ -191,8 +191,9 @@ public class GameManager : MonoBehaviour {
             
             grade++;
             // past the last grade GetPerkGrade repeats it
-            if (GetPerkGrade(perk.name, grade) == pgrade) break;
-            pgrade = GetPerkGrade(perk.name, grade);
+            PlayerPerk.PerkGrade next_grade = GetPerkGrade(perk.name, grade);
+            if (next_grade == pgrade) break;
+            pgrade = next_grade;
           }
           
           __gift new_row = new __gift();
