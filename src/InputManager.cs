@@ -568,16 +568,16 @@ public class InputTouchManager : MonoBehaviour {
 			// Axes are routed after buttons against the same click depth, so an axis can take a
 			// click from a shallower button and a button never from a deeper axis.
 			if(touchAxes != null){
-				foreach(TouchAxis tb in touchAxes){
-					tb.clicks.Clear();
+				foreach(TouchAxis ta in touchAxes){
+					ta.clicks.Clear();
 					foreach(ClickInfo ci in current_clicks.Values){
-						if(tb.axis != null && tb.axis.IsInside(ci.cam_pos,ci.world_pos) && IsValidAxis(tb)){
+						if(ta.axis != null && ta.axis.IsInside(ci.cam_pos,ci.world_pos) && IsValidAxis(ta)){
 							
-							if(tb.axis.GetDepth() == ci.depth){
-								tb.clicks.Add(ci);
-								ci.list.Add(tb);
+							if(ta.axis.GetDepth() == ci.depth){
+								ta.clicks.Add(ci);
+								ci.list.Add(ta);
 							}
-							else if(tb.axis.GetDepth() > ci.depth){
+							else if(ta.axis.GetDepth() > ci.depth){
 								foreach(object o in ci.list){
 									if(o is TouchButton){
 										(o as TouchButton).clicks.Remove(ci);
@@ -587,9 +587,9 @@ public class InputTouchManager : MonoBehaviour {
 									}
 								}
 								ci.list.Clear();
-								ci.depth = tb.axis.GetDepth();
-								tb.clicks.Add(ci);
-								ci.list.Add(tb);
+								ci.depth = ta.axis.GetDepth();
+								ta.clicks.Add(ci);
+								ci.list.Add(ta);
 							}
 						}
 					}
