@@ -158,7 +158,7 @@ public class GameManager : MonoBehaviour {
     return perk_text.Replace("__0__", ((int)(perk_accum*100)).ToString("0"));
   }
   
-  class __gift {
+  class GiftCandidate {
     public int price;
     public string name;
   }
@@ -169,7 +169,7 @@ public class GameManager : MonoBehaviour {
 	List<string> ret = new List<string>(num_of_gifts);
    if (!_instance) return ret.ToArray();
    
-   List<__gift> gift_list = new List<__gift>();
+   List<GiftCandidate> gift_list = new List<GiftCandidate>();
    
    // loop over the perks and select the most likely to be a good gift
    foreach (PlayerPerk perk in _instance.perks_dict.Values) {
@@ -196,7 +196,7 @@ public class GameManager : MonoBehaviour {
             pgrade = next_grade;
           }
           
-          __gift new_row = new __gift();
+          GiftCandidate new_row = new GiftCandidate();
           new_row.name = perk.name;
           new_row.price = pgrade_price;
           if (new_row.name != "perk_throw_jesus") gift_list.Add(new_row);
@@ -206,11 +206,11 @@ public class GameManager : MonoBehaviour {
    }
    
    int last_price = 9999;
-   List<__gift> last_price_list = new List<__gift>();
+   List<GiftCandidate> last_price_list = new List<GiftCandidate>();
    while (ret.Count < num_of_gifts && gift_list.Count > 0)
    {
       // select items cheapest one
-      foreach (__gift the_gift in gift_list)
+      foreach (GiftCandidate the_gift in gift_list)
       {
         if (last_price_list.Count == 0 || the_gift.price <= last_price)
         {
@@ -225,7 +225,7 @@ public class GameManager : MonoBehaviour {
       }
       
       // remove items from chosen list
-      foreach (__gift the_gift in last_price_list) gift_list.Remove(the_gift);
+      foreach (GiftCandidate the_gift in last_price_list) gift_list.Remove(the_gift);
       
       for (int i=0; i< num_of_gifts && last_price_list.Count > 0; i++) {
         int id = Random.Range(0, last_price_list.Count);
@@ -746,9 +746,7 @@ public class GameManager : MonoBehaviour {
         if (kvp.Key == "userID") continue;
         if (!is_first) _parms +=",";
         _parms += "\""+kvp.Key+"\":";
-        int _ii = 0;
-        float _ff = 0;
-        bool is_num = int.TryParse(kvp.Value, out _ii) || float.TryParse(kvp.Value, out _ff);
+        bool is_num = int.TryParse(kvp.Value, out _) || float.TryParse(kvp.Value, out _);
         if (is_num) _parms += kvp.Value;
         else _parms += "\""+kvp.Value+"\"";
         is_first = false;
@@ -1531,13 +1529,13 @@ public class GameManager : MonoBehaviour {
   	#region Serialize
 
     public string SerializeToJson() {
-      return WeldaTor.JSON.DumpToJSON(this).serialized;
+      return JSON.DumpToJSON(this).serialized;
     }
 
     public void DeserializeFromJson(string user_json) {
-      WeldaTor.JSON a = new WeldaTor.JSON();
-      a.serialized = user_json;
-      WeldaTor.JSON.LoadFromJSON(this, a);
+      JSON parsed_json = new JSON();
+      parsed_json.serialized = user_json;
+      JSON.LoadFromJSON(this, parsed_json);
     }
 
 		/* SAVE */
