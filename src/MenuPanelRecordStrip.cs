@@ -138,7 +138,7 @@ public class MenuPanelRecordStrip : MenuPanel
 			// Fills the screen height, but grows to fit the rows: 4 friends give at least 34.25 +
 			// 100 = 134.25, plus 14.375 for each visible social button.
 			float md = (CameraAdaptable.cam_size.y - 0.8111102f)*(180f)/(5f);
-			md = Mathf.Max(md, (34.25f + 25f*(float)friend_count));
+			md = Mathf.Max(md, (34.25f + 25f*friend_count));
             md += ((fb_but.activeSelf ? 14.375f : 0f) + (gc_but.activeSelf ? 14.375f : 0f));
             if (md != strip_size)
 			{
@@ -290,7 +290,7 @@ public class MenuPanelRecordStrip : MenuPanel
 					f_point_text.text = friend_count.ToString();
 					
 					TextMesh p_point_text = temp_obj.transform.FindChild("menu_records_pts").GetComponent<TextMesh>();
-					p_point_text.text = f_points.ToString();
+					p_point_text.text = f_points;
 					
 					TextMesh n_point_text = temp_obj.transform.FindChild("menu_records_name").GetComponent<TextMesh>();
 					n_point_text.text = login.userName.Trim(' ', '_', '.', '-') == "" ? login.userName : login.userName.Split(new string[]{" ","_",".", "-"}, System.StringSplitOptions.RemoveEmptyEntries)[0];
@@ -313,7 +313,7 @@ public class MenuPanelRecordStrip : MenuPanel
 		// two rows.
 		if (friend_count <= 1)
 		{
-			//s if there are no frients.
+			// Hides the rows if there are no friends.
             for (int i = friend_records.childCount - 1; i >= 0; i--)
             {
                 friend_records.GetChild(i).gameObject.SetActive(false);
@@ -322,7 +322,7 @@ public class MenuPanelRecordStrip : MenuPanel
 		else
 		{
 			//Adjust the size of the strip.
-			strip_size = Mathf.Max(63f + (25f*(float)friend_count), strip_size);
+			strip_size = Mathf.Max(63f + (25f*friend_count), strip_size);
 		}
 		
 		//Show the user's post.
