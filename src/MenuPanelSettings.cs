@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using WeldaTor.Social;
-using System.Collections.Generic;
 using System;
 
 /// <summary>
@@ -14,7 +13,6 @@ public class MenuPanelSettings : MenuPanel
 	private mUILayout music_layout;
     private bool is_pushnot;    
     private SkeletalSpriteOverride push_not_but;
-    private static Dictionary<string, int> bz;
     private SkeletalSpriteOverride fb_but;
     private bool is_fblogin;
     private SkeletalSpriteOverride gc_but;
@@ -39,7 +37,7 @@ public class MenuPanelSettings : MenuPanel
         is_fblogin = false;
         // The button starts in "logout" state; Update switches it to "login" on the first frame FB
         // reports a login.
-        fb_but = transform.transform.FindChild("panel_social_fb_bt").GetComponent<SkeletalSpriteOverride>();
+        fb_but = transform.FindChild("panel_social_fb_bt").GetComponent<SkeletalSpriteOverride>();
         if (fb_but && fb_but.gameObject.activeInHierarchy)
         {
             fb_but.ResetSprites();
@@ -48,7 +46,7 @@ public class MenuPanelSettings : MenuPanel
 
         //GC
         is_gclogin = false;
-        gc_but = transform.transform.FindChild("panel_social_gc_bt").GetComponent<SkeletalSpriteOverride>();
+        gc_but = transform.FindChild("panel_social_gc_bt").GetComponent<SkeletalSpriteOverride>();
         if (gc_but && gc_but.gameObject.activeInHierarchy)
         {
             gc_but.ResetSprites();
